@@ -29,13 +29,13 @@ public class Host {
 		version = Make("version", cam, 6, -4.5f, 2);
 		gameOver = Make("gameover", cam, 0, 3.5f, 2);
 		gameOver.SetActive(false);
-		Box("btn_rank", gameOver, 4, -6.5f, 2.14f, 2, 1, 0.2f).layer = 5;
+		GameObject overRank = Box("btn_rank", gameOver, 4, -6.5f, 2.14f, 2, 1, 0.2f);
 		share = Box("btn_share", cam, -4, -3, 2.14f, 2, 1, 0.2f);
 		rank = Box("btn_rank", cam, 4, -3, 2.14f, 2, 1, 0.2f);
 		rankBoard = Box("btn_rankboard", cam, 0.1f, 20, 2.14f, 4, 1, 0.2f);
 		writeBoard = Box("btn_writeboard", cam, 0.1f, 21, 2.14f, 4, 1, 0.2f);
 		GameObject map = Box("btn_map", cam, -7, -4, 2.14f, 2, 1, 0.2f);
-		foreach (GameObject button in new[] { share, rank, rankBoard, writeBoard, map }) button.layer = 5;
+		foreach (GameObject button in new[] { overRank, share, rank, rankBoard, writeBoard, map }) button.layer = 5;
 		rankBoard.SetActive(false);
 		writeBoard.SetActive(false);
 		restart = Make("restart", cam, 0, -1, 2, typeof(tk2dTextMesh));

@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine (namespace UnityEngine), not Unity itself: the members that the
 // scripts call, and PlayerLoop.Frame, the frame that the host (example/) runs. Its world only
-// moves things: rotations are kept but turn nothing, colliders are boxes, cameras are
-// orthographic and look along +z.
+// moves things: rotations are kept but turn nothing, colliders are boxes centred on their objects,
+// cameras are orthographic and look along +z.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ namespace UnityEngine {
 	}
 	// Holds the Euler angles as they are set.
 	public struct Quaternion { public Vector3 eulerAngles; }
-	public struct Color { public float r, g, b, a; }
+	public struct Color { public float a; }
 	public struct Rect {
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
@@ -138,10 +138,9 @@ namespace UnityEngine {
 		}
 	}
 	public class Collider : Component {
-		public Vector3 center, size = new Vector3(1, 1, 1);
-		internal Vector3 middle { get { return transform.position + center; } }
+		public Vector3 size = new Vector3(1, 1, 1);
 		internal bool Touches(Collider o) {
-			Vector3 p = middle, q = o.middle;
+			Vector3 p = transform.position, q = o.transform.position;
 			return Math.Abs(p.x - q.x) * 2 < size.x + o.size.x && Math.Abs(p.y - q.y) * 2 < size.y + o.size.y && Math.Abs(p.z - q.z) * 2 < size.z + o.size.z;
 		}
 	}
@@ -150,7 +149,7 @@ namespace UnityEngine {
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask) {
 			hitInfo = new RaycastHit();
 			foreach (Collider c in GameObject.ActiveComponents<Collider>()) {
-				Vector3 p = c.middle;
+				Vector3 p = c.transform.position;
 				float d = p.z - ray.origin.z;
 				if ((layerMask >> c.gameObject.layer & 1) == 1 && Math.Abs(p.x - ray.origin.x) * 2 <= c.size.x && Math.Abs(p.y - ray.origin.y) * 2 <= c.size.y && d >= 0 && d < distance) {
 					distance = d;
