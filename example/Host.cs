@@ -1,5 +1,5 @@
 // The Unity host's part: builds the scene that the scripts expect, runs frames at a fixed step and
-// turns typed commands into touches and keys.
+// turns typed commands into touches and keys. Its first argument, if any, is Global.web_root.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -10,6 +10,7 @@ public class Host {
 	public static GameObject player, title, version, gameOver, share, rank, rankBoard, writeBoard, restart;
 
 	public static void Main(string[] args) {
+		if (args.Length > 0) Global.web_root = args[0];
 		Build();
 		PlayerLoop.Frame(Step);
 		Console.WriteLine(Show());
