@@ -16,12 +16,11 @@ public class RankServer {
 		Thread.Sleep(Timeout.Infinite);
 	}
 
-	public static HttpListener Start(int port) {
+	public static void Start(int port) {
 		HttpListener listener = new HttpListener();
 		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		listener.Start();
 		new Thread(() => { while (listener.IsListening) Answer(listener.GetContext()); }) { IsBackground = true }.Start();
-		return listener;
 	}
 
 	static void Answer(HttpListenerContext context) {
