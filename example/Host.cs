@@ -128,16 +128,21 @@ public class Host {
 	// One line of what the screen shows.
 	public static string Show() {
 		AudioSource sound = player.GetComponent<AudioSource>();
-		Transform[] woods = GameObject.FindGameObjectsWithTag("Instant").Where(g => g.GetComponent<fl_AddScore>() != null).Select(g => g.transform).ToArray();
-		// The gap of the obstacle that the balloon meets next lies 2 below that obstacle's position.
-		Transform next = woods.Where(w => w.localPosition.z + 1 > player.transform.localPosition.z).OrderBy(w => w.localPosition.z).FirstOrDefault();
+		GameObject next = NextObstacle();
 		string shown = string.Join(" ", new[] { title, version, gameOver, share, rank, rankBoard, writeBoard }.Where(g => g.activeInHierarchy).Select(g => g.name));
 		string s = string.Format(CultureInfo.InvariantCulture, "score {0} best {1} | shown: {2} | restart {3} | balloon y {4:0.00} z {5:0.00} rotation {6:0} {7} sound {8} | obstacles {9}, next gap at y {10}",
 			Text("score"), Text("best"), shown, restart.GetComponent<tk2dTextMesh>().color.a == 1 ? "lit" : "unlit",
 			player.transform.localPosition.y, player.transform.localPosition.z, player.transform.localRotation.eulerAngles.z,
 			player.GetComponent<Renderer>().material.mainTexture.name, sound.isPlaying ? sound.clip.name : "none",
-			woods.Length, next == null ? "-" : (next.localPosition.y - 2).ToString("0.00", CultureInfo.InvariantCulture));
+			Obstacles().Length, next == null ? "-" : (next.transform.localPosition.y - 2).ToString("0.00", CultureInfo.InvariantCulture));
 		return GUI.drawn.Count > 0 ? s + " | window: " + string.Join(", ", GUI.drawn) : s;
+	}
+
+	public static GameObject[] Obstacles() { return GameObject.FindGameObjectsWithTag("Instant").Where(g => g.GetComponent<fl_AddScore>() != null).ToArray(); }
+
+	// The obstacle that the balloon meets next; its gap lies 2 below its position.
+	public static GameObject NextObstacle() {
+		return Obstacles().Where(w => w.transform.localPosition.z + 1 > player.transform.localPosition.z).OrderBy(w => w.transform.localPosition.z).FirstOrDefault();
 	}
 
 	static string Text(string name) { return GameObject.Find(name).GetComponent<tk2dTextMesh>().text; }

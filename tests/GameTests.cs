@@ -23,7 +23,6 @@ public class Scene {
 	}
 
 	protected static Vector3 At(GameObject g) { return g.transform.localPosition; }
-	protected static GameObject[] Woods() { return GameObject.FindGameObjectsWithTag("Instant").Where(g => g.GetComponent<fl_AddScore>() != null).ToArray(); }
 	protected static List<T> Frames<T>(int count, Func<T> read) {
 		List<T> seen = new List<T>();
 		for (int i = 0; i < count; i++) {
@@ -41,10 +40,16 @@ public class Scene {
 	// Frames in which the balloon is held in the gap of the obstacle ahead.
 	protected void Fly(int frames) {
 		for (; frames > 0; frames--) {
-			GameObject next = Woods().Where(w => At(w).z + 1 > At(player).z).OrderBy(w => At(w).z).FirstOrDefault();
+			GameObject next = Host.NextObstacle();
 			if (next != null) player.transform.localPosition = new Vector3(2, At(next).y - 2, At(player).z);
 			PlayerLoop.Frame(Host.Step);
 		}
+	}
+
+	// A run that sinks to the floor.
+	protected void Sink() {
+		Host.Run("tap");
+		Host.Run("wait 2");
 	}
 
 	// A run that passes one obstacle, then sinks.
@@ -65,14 +70,14 @@ public class GameTests : Scene {
 		Host.Run("wait 1");
 		Assert.Equal(z + 3, At(player).z, 2);
 		Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Instant"));
-		Assert.Empty(Woods());
+		Assert.Empty(Host.Obstacles());
 
 		z = At(player).z;
 		Host.Run("tap");
 		Assert.True(Global.bGameStart);
 		Assert.DoesNotContain(new[] { Host.title, Host.version, Host.gameOver, Host.share, Host.rank, Host.rankBoard, Host.writeBoard }, g => g.activeInHierarchy);
 		// 7 ahead of the balloon at the tap, then the first 5 further.
-		Assert.Equal(z + 0.05f + 12, At(Woods().Single()).z, 2);
+		Assert.Equal(z + 0.05f + 12, At(Host.Obstacles().Single()).z, 2);
 	}
 
 	[Fact]
@@ -109,10 +114,10 @@ public class GameTests : Scene {
 		Fly(240);
 		for (int i = 0; i < moving.Length; i++) Assert.Equal(z[i] + 12, At(moving[i]).z, 2);
 
-		float[] woods = Woods().Select(w => At(w).z).OrderBy(v => v).ToArray();
+		float[] woods = Host.Obstacles().Select(w => At(w).z).OrderBy(v => v).ToArray();
 		Assert.Equal(3, woods.Length);
 		Assert.All(woods.Zip(woods.Skip(1), (a, b) => b - a), d => Assert.Equal(5, d, 3));
-		Assert.All(Woods(), w => Assert.InRange(At(w).y, -1.1f, 6.2f));
+		Assert.All(Host.Obstacles(), w => Assert.InRange(At(w).y, -1.1f, 6.2f));
 		float[] land = GameObject.FindGameObjectsWithTag("Instant").Where(g => g.name == "land").Select(g => At(g).z).ToArray();
 		Assert.All(land.Zip(land.Skip(1), (a, b) => b - a), d => Assert.Equal(10, d, 3));
 	}
@@ -132,13 +137,13 @@ public class GameTests : Scene {
 	[Fact]
 	public void ObstacleGoesTenUnitsBehindTheBalloon() {
 		Host.Run("tap");
-		GameObject first = Woods()[0];
+		GameObject first = Host.Obstacles()[0];
 		float behind = 0;
-		for (int i = 0; i < 600 && Woods().Contains(first); i++) {
+		for (int i = 0; i < 600 && Host.Obstacles().Contains(first); i++) {
 			behind = At(player).z - At(first).z;
 			Fly(1);
 		}
-		Assert.DoesNotContain(first, Woods());
+		Assert.DoesNotContain(first, Host.Obstacles());
 		Assert.InRange(behind, 9.9f, 10f);
 	}
 
@@ -153,8 +158,7 @@ public class GameTests : Scene {
 
 	[Fact]
 	public void SinkingToTheFloorEndsTheRunAndRestartBlinks() {
-		Host.Run("tap");
-		Host.Run("wait 2");
+		Sink();
 		Assert.Equal(-4.5f, At(player).y);
 		AssertGameOver();
 		List<float> lit = Frames(120, () => Host.restart.GetComponent<tk2dTextMesh>().color.a);
@@ -166,7 +170,7 @@ public class GameTests : Scene {
 	[Fact]
 	public void HittingAnObstacleEndsTheRun() {
 		Host.Run("tap");
-		GameObject first = Woods()[0];
+		GameObject first = Host.Obstacles()[0];
 		for (int i = 0; i < 400 && !Global.bStop; i++) {
 			player.transform.localPosition = new Vector3(2, At(first).y + 1, At(player).z);
 			PlayerLoop.Frame(Host.Step);
@@ -178,8 +182,7 @@ public class GameTests : Scene {
 
 	[Fact]
 	public void TapAfterGameOverRestartsAtOnce() {
-		Host.Run("tap");
-		Host.Run("wait 2");
+		Sink();
 		Global.score = 5;
 		GameObject[] instant = GameObject.FindGameObjectsWithTag("Instant");
 		Host.Run("tap");
@@ -191,7 +194,7 @@ public class GameTests : Scene {
 		Assert.Equal(0, Host.restart.GetComponent<tk2dTextMesh>().color.a);
 		Assert.InRange(At(player).z, 0, 0.2f);
 		Assert.InRange(At(player).y, 0, 0.1f);
-		Assert.Single(Woods());
+		Assert.Single(Host.Obstacles());
 	}
 
 	[Fact]

@@ -46,8 +46,7 @@ public class RankTests : Scene {
 
 	[Fact]
 	public void WriteBoardWithoutAServerLogsTheErrorAndOpensNothing() {
-		Host.Run("tap");
-		Host.Run("wait 2");
+		Sink();
 		Global.web_root = "http://127.0.0.1:1";
 		string said = Said("tap 405 336");
 		Assert.Contains("_write_rank : Error - ", said);
@@ -59,8 +58,7 @@ public class RankTests : Scene {
 	[InlineData("tap 208 96", "\nOpenURL http://rank.example/share\n")]
 	[InlineData("tap 64 48", "\nMAP\n")]
 	public void RankBoardShareAndMapButtons(string tap, string said) {
-		Host.Run("tap");
-		Host.Run("wait 2");
+		Sink();
 		Assert.Contains(said, Said(tap));
 	}
 }
