@@ -64,6 +64,9 @@ public class fl_Baloon : MonoBehaviour {
 	}
 	
 	void OnCollisionEnter(Collision collision){
+		if(Global.bStop){
+			return;
+		}
 		 Debug.Log ("Died");
 		Global.bStop = true;
 		audio.Stop();
