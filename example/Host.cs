@@ -134,16 +134,19 @@ public class Host {
 			Text("score"), Text("best"), shown, restart.GetComponent<tk2dTextMesh>().color.a == 1 ? "lit" : "unlit",
 			player.transform.localPosition.y, player.transform.localPosition.z, player.transform.localRotation.eulerAngles.z,
 			player.GetComponent<Renderer>().material.mainTexture.name, sound.isPlaying ? sound.clip.name : "none",
-			Obstacles().Length, next == null ? "-" : (next.transform.localPosition.y - 2).ToString("0.00", CultureInfo.InvariantCulture));
+			Obstacles().Length, next == null ? "-" : Gap(next).ToString("0.00", CultureInfo.InvariantCulture));
 		return GUI.drawn.Count > 0 ? s + " | window: " + string.Join(", ", GUI.drawn) : s;
 	}
 
 	public static GameObject[] Obstacles() { return GameObject.FindGameObjectsWithTag("Instant").Where(g => g.GetComponent<fl_AddScore>() != null).ToArray(); }
 
-	// The obstacle that the balloon meets next; its gap lies 2 below its position.
+	// The obstacle that the balloon meets next.
 	public static GameObject NextObstacle() {
 		return Obstacles().Where(w => w.transform.localPosition.z + 1 > player.transform.localPosition.z).OrderBy(w => w.transform.localPosition.z).FirstOrDefault();
 	}
+
+	// The middle of an obstacle's gap, 2 below its position.
+	public static float Gap(GameObject wood) { return wood.transform.localPosition.y - 2; }
 
 	static string Text(string name) { return GameObject.Find(name).GetComponent<tk2dTextMesh>().text; }
 }

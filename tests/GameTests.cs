@@ -41,7 +41,7 @@ public class Scene {
 	protected void Fly(int frames) {
 		for (; frames > 0; frames--) {
 			GameObject next = Host.NextObstacle();
-			if (next != null) player.transform.localPosition = new Vector3(2, At(next).y - 2, At(player).z);
+			if (next != null) player.transform.localPosition = new Vector3(2, Host.Gap(next), At(player).z);
 			PlayerLoop.Frame(Host.Step);
 		}
 	}
