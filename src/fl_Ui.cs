@@ -114,7 +114,7 @@ public class fl_Ui : MonoBehaviour {
 	void Start () {
 		version.SetActive( true );
 		Application.targetFrameRate = 120;
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		Global.cameraUi = GameObject.Find("CameraUi").camera;
 
 		//터치 초기화.

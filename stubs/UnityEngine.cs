@@ -186,6 +186,7 @@ namespace UnityEngine {
 	}
 	// A landscape phone.
 	public class Screen { public static int width = 800, height = 480, sleepTimeout; }
+	public class SleepTimeout { public const int NeverSleep = -1; }
 	// The host sets the touches and the key of the frame.
 	public class Input {
 		public static Touch[] touches = new Touch[0];
