@@ -211,15 +211,11 @@ public class fl_Ui : MonoBehaviour {
 		}
 
 		//터치, 마우스 입력.
-		int InputTouch = 0;
-		bool bIsTouch = false;
+		int InputTouch = 10;
+		bool bIsTouch = true;
 		
-		InputTouch = 10;
 		bool[] bTouchSt = new bool[InputTouch];
-		bIsTouch = true;
 		for( int i=0; i<Input.touchCount; ++i ) {
-			int fingerId = Input.touches[i].fingerId;
-			
 			for( int j=0; j<InputTouch; ++j ) {
 				// A Began touch claims the first free slot (id -1); the break stops the same touch
 				// from also matching a later slot.
