@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 
-// The game's shared state, read and written by all four scripts.
+// The game's shared state, read and written by the scripts.
 public class Global {
 	public static int score = 0;
 	public static int topscore = 0;
